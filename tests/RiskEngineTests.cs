@@ -40,11 +40,14 @@ namespace HotelRiskAssistantSoftware.Tests
         }
 
         [Theory]
-        [InlineData(40, "refundable", "aviation", 3, 1, 37, "低风险")]
-        [InlineData(20, "refundable", "online_ta", 7, 1, 38, "中风险")]
-        [InlineData(40, "non_refund", "online_ta", 7, 1, 67, "中风险")]
-        [InlineData(100, "non_refund", "aviation", 3, 0, 68, "高风险")]
-        public void RiskBandsTurnAt38And68(double leadTime, string deposit, string segment, double nights, double changes, double risk, string level)
+        [InlineData(40, "refundable", "aviation", 3, 1, 37, "低风险", 53, "低")]
+        [InlineData(20, "refundable", "online_ta", 7, 1, 38, "中风险", 58, "中")]
+        [InlineData(40, "non_refund", "online_ta", 7, 1, 67, "中风险", 79, "高")]
+        [InlineData(100, "non_refund", "aviation", 3, 0, 68, "高风险", 75, "中")]
+        [InlineData(5, "refundable", "aviation", 3, 0, 18, "低风险", 57, "低")]
+        [InlineData(100, "non_refund", "aviation", 7, 1, 72, "高风险", 76, "高")]
+        public void RiskBandsTurnAt38And68AndEvidenceBandsAt58And76(double leadTime, string deposit, string segment, double nights, double changes,
+            double risk, string level, double evidence, string evidenceLabel)
         {
             var result = RiskEngine.Score(Neutral(b =>
             {
@@ -56,24 +59,8 @@ namespace HotelRiskAssistantSoftware.Tests
             }));
             Assert.Equal(risk, result.Risk);
             Assert.Equal(level, result.Level);
-        }
-
-        [Theory]
-        [InlineData(5, 0, "refundable", 3, 57, "低")]
-        [InlineData(100, 1, "refundable", 3, 58, "中")]
-        [InlineData(100, 0, "non_refund", 3, 75, "中")]
-        [InlineData(100, 1, "non_refund", 7, 76, "高")]
-        public void EvidenceBandsTurnAt58And76(double leadTime, double changes, string deposit, double nights, double evidence, string label)
-        {
-            var result = RiskEngine.Score(Neutral(b =>
-            {
-                b.LeadTime = leadTime;
-                b.BookingChanges = changes;
-                b.DepositType = deposit;
-                b.StayNights = nights;
-            }));
             Assert.Equal(evidence, result.EvidenceValue);
-            Assert.Equal(label, result.EvidenceLabel);
+            Assert.Equal(evidenceLabel, result.EvidenceLabel);
         }
 
         /// <summary>
