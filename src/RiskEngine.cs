@@ -441,8 +441,10 @@ namespace HotelRiskAssistantSoftware
             if (token.Contains("group")) return "groups";
             if (token.Contains("corporate")) return "corporate";
             if (token.Contains("direct")) return "direct";
-            // Any token containing "ta" becomes online_ta, which covers "Online TA" as online_ta.
-            if (token.Contains("ta") || token.Contains("ota") || token.Contains("travel_agent")) return "online_ta";
+            // A whole "ta" or "ota" word, or "travel_agent", becomes online_ta unless it is offline, so "Online TA" is
+            // online_ta while "Complementary" and "Offline TA/TO" pass through.
+            var words = token.Split('_');
+            if (!words.Contains("offline") && (words.Contains("ta") || words.Contains("ota") || token.Contains("travel_agent"))) return "online_ta";
             return string.IsNullOrWhiteSpace(token) ? "online_ta" : token;
         }
 

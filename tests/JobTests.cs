@@ -82,6 +82,9 @@ namespace HotelRiskAssistantSoftware.Tests
                 rows[1].Selected = true;
                 Assert.Equal("49%", form.riskLabel.Text);
                 Assert.Contains("ROW-3", form.titleLabel.Text);
+
+                Assert.Equal(1, form.ImportCsv(TempFile("booking_id,market_segment\r\nC-1,Complementary")));
+                Assert.Equal("complementary", form.resultList.Items[0].SubItems[4].Text);
             }
         }
 

@@ -14,7 +14,7 @@ namespace HotelRiskAssistantSoftware.Tests
             var input = new BookingSnapshot { StayNights = 0, DepositType = "Non Refundable", MarketSegment = "Offline TA/TO", CustomerType = "Group" };
             var snapshot = RiskEngine.Normalize(input);
             Assert.Equal("non_refund", snapshot.DepositType);
-            Assert.Equal("online_ta", snapshot.MarketSegment);
+            Assert.Equal("offline_ta_to", snapshot.MarketSegment);
             Assert.Equal("group", snapshot.CustomerType);
             Assert.Equal(1, snapshot.StayNights);
             Assert.Equal("Non Refundable", input.DepositType);
@@ -23,6 +23,7 @@ namespace HotelRiskAssistantSoftware.Tests
             Assert.Equal("no_deposit", snapshot.DepositType);
             Assert.Equal("aviation", snapshot.MarketSegment);
             Assert.Equal("transient", snapshot.CustomerType);
+            Assert.Equal("online_ta", RiskEngine.Normalize(new BookingSnapshot { MarketSegment = "Online TA" }).MarketSegment);
             Assert.Equal("Groups", RiskEngine.MarketSegmentLabel(RiskEngine.Normalize(new BookingSnapshot { MarketSegment = "Group Corporate" }).MarketSegment));
             Assert.Equal("aviation", RiskEngine.MarketSegmentLabel("aviation"));
         }
