@@ -10,6 +10,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 
 namespace HotelRiskAssistantSoftware
@@ -58,16 +59,16 @@ namespace HotelRiskAssistantSoftware
             return new Dictionary<string, string>
             {
                 { "booking_id", Snapshot.BookingId },
-                { "risk_percent", Math.Round(Risk).ToString(System.Globalization.CultureInfo.InvariantCulture) },
+                { "risk_percent", Math.Round(Risk).ToString(CultureInfo.InvariantCulture) },
                 { "risk_level", Level },
-                { "evidence_strength_percent", Math.Round(EvidenceValue).ToString(System.Globalization.CultureInfo.InvariantCulture) },
-                { "lead_time", Snapshot.LeadTime.ToString(System.Globalization.CultureInfo.InvariantCulture) },
-                { "adr", Snapshot.Adr.ToString(System.Globalization.CultureInfo.InvariantCulture) },
-                { "stay_nights", Snapshot.StayNights.ToString(System.Globalization.CultureInfo.InvariantCulture) },
-                { "previous_cancellations", Snapshot.PreviousCancellations.ToString(System.Globalization.CultureInfo.InvariantCulture) },
-                { "booking_changes", Snapshot.BookingChanges.ToString(System.Globalization.CultureInfo.InvariantCulture) },
-                { "special_requests", Snapshot.SpecialRequests.ToString(System.Globalization.CultureInfo.InvariantCulture) },
-                { "parking_spaces", Snapshot.ParkingSpaces.ToString(System.Globalization.CultureInfo.InvariantCulture) },
+                { "evidence_strength_percent", Math.Round(EvidenceValue).ToString(CultureInfo.InvariantCulture) },
+                { "lead_time", Snapshot.LeadTime.ToString(CultureInfo.InvariantCulture) },
+                { "adr", Snapshot.Adr.ToString(CultureInfo.InvariantCulture) },
+                { "stay_nights", Snapshot.StayNights.ToString(CultureInfo.InvariantCulture) },
+                { "previous_cancellations", Snapshot.PreviousCancellations.ToString(CultureInfo.InvariantCulture) },
+                { "booking_changes", Snapshot.BookingChanges.ToString(CultureInfo.InvariantCulture) },
+                { "special_requests", Snapshot.SpecialRequests.ToString(CultureInfo.InvariantCulture) },
+                { "parking_spaces", Snapshot.ParkingSpaces.ToString(CultureInfo.InvariantCulture) },
                 { "deposit_type", Snapshot.DepositType },
                 { "market_segment", Snapshot.MarketSegment },
                 { "customer_type", Snapshot.CustomerType },
