@@ -179,8 +179,8 @@ namespace HotelRiskAssistantSoftware
                 factors.Add("存在历史取消记录，是强风险信号。");
             }
 
-            // Any deposit code that is not no_deposit or non_refund, including transient-free
-            // codes like refundable, falls to the last branch, so this block always adds a reason.
+            // Any deposit code that is not no_deposit or non_refund, such as refundable, falls to
+            // the last branch, so this block always adds a reason.
             if (snapshot.DepositType == "no_deposit")
             {
                 risk += 12;
@@ -442,8 +442,9 @@ namespace HotelRiskAssistantSoftware
             if (token.Contains("group")) return "groups";
             if (token.Contains("corporate")) return "corporate";
             if (token.Contains("direct")) return "direct";
-            // A whole "ta" or "ota" word, or "travel_agent", becomes online_ta unless it is offline, so "Online TA" is
-            // online_ta while "Complementary" and "Offline TA/TO" pass through.
+            // A whole "ta" or "ota" word, or "travel_agent", becomes online_ta unless it is
+            // offline, so "Online TA" is online_ta while "Complementary" and "Offline TA/TO" pass
+            // through.
             var words = token.Split('_');
             if (!words.Contains("offline") && (words.Contains("ta") || words.Contains("ota") || token.Contains("travel_agent"))) return "online_ta";
             return string.IsNullOrWhiteSpace(token) ? "online_ta" : token;
